@@ -1,0 +1,51 @@
+using MassTransit;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Options;
+using Mivivia.Market.Purchase.Configurations;
+using Mivivia.Market.Purchase.Data;
+using Mivivia.Market.Purchase.Models;
+
+namespace Mivivia.Market.Purchase.Consumers;
+
+public partial class PaymentConsumer : IConsumer<Domain.PaymentMessage>
+{
+    /// <summary>
+    /// Completes or cancels the order that matches the payment id; other status strings are
+    /// ignored.
+    /// </summary>
+    public async Task Consume(ConsumeContext<Domain.PaymentMessage> context)
+    {
+        if (context.Message.Status == "Completed")
+        {
+            // If no order has this payment id, the next line throws.
+            var purchaseEntity = await dataContext.Purchases.
+                                   Where(p => p.PaymentId == context.Message.PaymentId)
+                                  .FirstOrDefaultAsync();
+
+            purchaseEntity.Status = PurchseStatus.Completed;
+
+            await dataContext.SaveChangesAsync();
+        }
+        else if (context.Message.Status == "Canceled")
+        {
+            var purchseEntity = await dataContext.Purchases
+                .Where(p => p.PaymentId == context.Message.PaymentId)
+                .FirstOrDefaultAsync();
+
+            // Stock is returned to the catalogue before the status changes; a failure here leaves
+            // the order as it was.
+            await externalClientService.SendRequestAsync<object>(null!,
+                $"{baseUrlConfig.Value.MarketService}/Increment",
+                HttpMethod.Post,
+                new
+                {
+                    ProductId = purchseEntity.ProductId,
+                    Amount = purchseEntity.Amount
+                });
+
+            purchseEntity.Status = PurchseStatus.Cancelled;
+
+            await dataContext.SaveChangesAsync();
+        }
+    }
+}

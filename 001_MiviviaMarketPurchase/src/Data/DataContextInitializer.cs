@@ -1,0 +1,16 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Mivivia.Market.Purchase.Data;
+
+public class DataContextInitializer
+{
+    /// <summary>
+    /// Applies all pending EF Core migrations.
+    /// </summary>
+    public async Task InitializeAsync()
+    {
+        var context = new DataContext();
+
+        await context.Database.MigrateAsync();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Mivivia.Market.Purchase.Models
+{
+    // Статусы для платежа
+    public enum PurchseStatus
+    {
+        /// <summary>
+        /// Values are explicit so stored numbers stay stable; never renumber or reuse them.
+        /// </summary>
+        Created = 0,            // При создании платежа
+        AwaitPayment = 1,       // Ожидание окончательного платежа
+        Completed = 2,          // Успешного окончания
+        Cancelled = 3,          // Отменен
+    }
+}
