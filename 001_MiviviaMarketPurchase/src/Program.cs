@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
+using Mivivia.Market.Market.Services;
 using Mivivia.Market.Purchase.Consumers;
 using Mivivia.Market.Purchase.Configurations;
 using Mivivia.Market.Purchase.Data;
@@ -27,6 +28,8 @@ internal class Program
         options.Filters.Add<GlobalExceptionFilter>());
 
         builder.Services.AddScoped<IPurchaseService, PurchaseService>();
+
+        builder.Services.AddScoped<IProductService, ProductService>();
 
         // Registers AutoMapper profiles from every loaded assembly.
         builder.Services.AddAutoMapper(AppDomain.CurrentDomain.GetAssemblies());

@@ -5,6 +5,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Options;
 using Mivivia.Market.Purchase.Controllers.DTO;
 using Mivivia.Market.Purchase.Exceptions;
+using Mivivia.Market.Purchase.Services;
 using System.Net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Authorization;
@@ -14,6 +15,15 @@ namespace Mivivia.Market.Purchase.Attributes;
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true)]
 public partial class ApiAuthorizeAttribute : AuthorizeAttribute, IAsyncAuthorizationFilter
 {
+    public ApiAuthorizeAttribute()
+    {
+    }
+
+    public ApiAuthorizeAttribute(string roles)
+    {
+        Roles = roles;
+    }
+
     /// <summary>
     /// Checks the bearer token with the account service and records the user id for the request.
     /// </summary>
@@ -28,6 +38,10 @@ public partial class ApiAuthorizeAttribute : AuthorizeAttribute, IAsyncAuthoriza
 
             return;
         }
+
+        // One attribute instance serves every request, so the services come from the request's scope.
+        var baseUrlConfig = context.HttpContext.RequestServices.GetRequiredService<IOptions<ExternalServiceBaseUrlConfig>>();
+        var externalClientService = context.HttpContext.RequestServices.GetRequiredService<ExternalClientService>();
 
         var url = $"{baseUrlConfig.Value.AccountService}/Validate";
 

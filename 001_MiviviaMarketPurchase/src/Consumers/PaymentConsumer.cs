@@ -4,10 +4,14 @@ using Microsoft.Extensions.Options;
 using Mivivia.Market.Purchase.Configurations;
 using Mivivia.Market.Purchase.Data;
 using Mivivia.Market.Purchase.Models;
+using Mivivia.Market.Purchase.Services;
 
 namespace Mivivia.Market.Purchase.Consumers;
 
-public partial class PaymentConsumer : IConsumer<Domain.PaymentMessage>
+public partial class PaymentConsumer(
+    DataContext dataContext,
+    ExternalClientService externalClientService,
+    IOptions<ExternalServiceBaseUrlConfig> baseUrlConfig) : IConsumer<Domain.PaymentMessage>
 {
     /// <summary>
     /// Completes or cancels the order that matches the payment id; other status strings are

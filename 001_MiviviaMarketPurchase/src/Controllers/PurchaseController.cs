@@ -9,7 +9,7 @@ namespace Mivivia.Market.Purchase.Controllers;
 
 [Route("api/[controller]")]
 [ApiController]
-public partial class PurchaseController : ControllerBase
+public partial class PurchaseController(IPurchaseService purchaseService) : ControllerBase
 {
     /// <summary>
     /// No role list, so any valid token may create an order.

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Mivivia.Market.Market.Models;
 using Mivivia.Market.Purchase.Models;
 
 namespace Mivivia.Market.Purchase.Data;
@@ -6,6 +7,23 @@ namespace Mivivia.Market.Purchase.Data;
 public class DataContext : DbContext
 {
     public DbSet<PurchaseEntity> Purchases { get; set; }
+
+    public DbSet<Product> Products { get; set; }
+
+    public DbSet<Tag> Tags { get; set; }
+
+    /// <summary>
+    /// Created with new DataContext() as well as by DI, so it reads ConnectionStrings:Default itself.
+    /// </summary>
+    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+    {
+        var configuration = new ConfigurationBuilder()
+            .AddJsonFile("appsettings.json")
+            .AddEnvironmentVariables()
+            .Build();
+
+        optionsBuilder.UseNpgsql(configuration.GetConnectionString("Default"));
+    }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {

@@ -17,7 +17,7 @@ public class ExternalClientService
         string accessToken,
         string url,
         HttpMethod method,
-        object body)
+        object body = null)
     {
         var request = new HttpRequestMessage(method, url);
 

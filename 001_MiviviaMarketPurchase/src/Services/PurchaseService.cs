@@ -18,12 +18,21 @@ public interface IPurchaseService
 
     Task<PurchaseHistoryInfoListDTO> GetPurchaseHistoryByUserIdAsync(long userId, int from, int count, string accessToken);
 
+    /// <summary>
+    /// Returns the status as a string, not as PurchseStatus.
+    /// </summary>
     Task<string> GetPurchaseStatusAsync(long id, string accessToken);
 
+    /// <summary>
+    /// Unlike the other members, this takes no access token, only the payment id.
+    /// </summary>
     Task ClosePurchaseAsync(long paymentId);
 }
 
-public partial class PurchaseService : IPurchaseService
+public partial class PurchaseService(
+    ExternalClientService externalClientService,
+    IOptions<ExternalServiceBaseUrlConfig> baseUrlConfig,
+    DataContext context) : IPurchaseService
 {
     /// <summary>
     /// Only the owner or an Admin may cancel; an open payment is closed before the order is marked

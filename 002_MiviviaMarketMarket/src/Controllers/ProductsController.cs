@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
-using Mivivia.Market.Market.Attributes;
+using Mivivia.Market.Purchase.Attributes;
 using Mivivia.Market.Market.Controllers.DTO;
 using Mivivia.Market.Market.Services;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,6 @@
 using Mivivia.Market.Market.Controllers.DTO;
 using Mivivia.Market.Market.Services.DTO;
+using Mivivia.Market.Purchase.Services.DTO;
 
 namespace Mivivia.Market.Market.Services
 {
@@ -14,7 +15,7 @@ namespace Mivivia.Market.Market.Services
         /// </summary>
         /// <param name="id">Идентификатор продукта</param>
         /// <returns>Возвращает объект с информацией о продукте</returns>
-        Task<ProductDetailedInfoDTO> GetProductByIdAsync(long id);
+        Task<ProductDetailedInfoResponse> GetProductByIdAsync(long id);
 
 
         /// <summary>

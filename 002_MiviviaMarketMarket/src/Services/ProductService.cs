@@ -1,12 +1,14 @@
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
-using Mivivia.Market.Market.Configurations;
+using Mivivia.Market.Purchase.Configurations;
 using Mivivia.Market.Market.Controllers.DTO;
-using Mivivia.Market.Market.Data;
-using Mivivia.Market.Market.Exceptions;
+using Mivivia.Market.Purchase.Data;
+using Mivivia.Market.Purchase.Exceptions;
 using Mivivia.Market.Market.Models;
 using Mivivia.Market.Market.Services.DTO;
+using Mivivia.Market.Purchase.Services;
+using Mivivia.Market.Purchase.Services.DTO;
 using System.Net.Http;
 
 namespace Mivivia.Market.Market.Services;
@@ -83,10 +85,10 @@ public class ProductService : IProductService
     /// <summary>
     /// Needs no caller identity, so anyone can read a product that is not deleted.
     /// </summary>
-    public async Task<ProductDetailedInfoDTO> GetProductByIdAsync(long id)
+    public async Task<ProductDetailedInfoResponse> GetProductByIdAsync(long id)
     {
         var productInfo = await _context.Products.Where(p => p.IsDeleted == false && p.Id == id)
-                                        .Select(p => new ProductDetailedInfoDTO
+                                        .Select(p => new ProductDetailedInfoResponse
                                         {
                                             Id = p.Id,
                                             Name = p.Name,
@@ -94,7 +96,7 @@ public class ProductService : IProductService
                                             Amount = p.Amount,
                                             Price = p.Price,
                                             TagList = _context.Tags.Where(t => t.ProductId == p.Id)
-                                                                   .Select(t => new TagInfoDTO { Id = t.Id, Name = t.Name })
+                                                                   .Select(t => new TagInfoResponse { Id = t.Id, Name = t.Name })
                                                                    .ToList()
                                         })
                                             .FirstOrDefaultAsync()
