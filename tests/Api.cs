@@ -32,6 +32,25 @@ public static class Api
         return id;
     }
 
+    public static async Task<long> Buy(this HttpClient user, long productId, int amount)
+    {
+        var response = await user.PostAsJsonAsync("api/Purchase", new { productId, amount });
+        response.EnsureSuccessStatusCode();
+        return (await response.Json()).GetProperty("purchaseId").GetInt64();
+    }
+
+    /// <summary>
+    /// Payment messages arrive through RabbitMQ, so their effect is awaited for up to ten seconds.
+    /// </summary>
+    public static async Task Eventually(Func<Task<bool>> check)
+    {
+        for (var i = 0; i < 50 && !await check(); i++)
+        {
+            await Task.Delay(200);
+        }
+        Assert.True(await check());
+    }
+
     public static async Task<JsonElement> Json(this HttpResponseMessage response) =>
         await response.Content.ReadFromJsonAsync<JsonElement>();
 

@@ -84,8 +84,8 @@ public partial class PurchaseService(
     }
 
     /// <summary>
-    /// Checks stock, decrements it in the catalogue service, then saves the order and returns its
-    /// new Id.
+    /// Checks stock, decrements it in the catalogue service, saves the order, asks the payment service
+    /// for a payment of its total cost and stores that PaymentId, then returns the order's Id.
     /// </summary>
     public async Task<long> CreatePurchaseAsync(PurchaseCreateRequest request, string accessToken)
     {
@@ -140,6 +140,19 @@ public partial class PurchaseService(
         await context.SaveChangesAsync();
 
         // Id is only filled in by the database after SaveChangesAsync.
+        var payment = await externalClientService.SendRequestAsync<CreatePaymentResponse>(accessToken,
+            $"{baseUrlConfig.Value.PaymentService}/Create",
+            HttpMethod.Post,
+            new CreatePaymentRequest
+            {
+                PurchaseId = purchaseEntity.Id,
+                Price = purchaseEntity.TotalCost
+            });
+
+        purchaseEntity.PaymentId = payment.PaymentId;
+
+        await context.SaveChangesAsync();
+
         return purchaseEntity.Id;
     }
 
