@@ -15,14 +15,15 @@ public class DataContext : DbContext
     /// <summary>
     /// Created with new DataContext() as well as by DI, so it reads ConnectionStrings:Default itself.
     /// </summary>
+    private static readonly string ConnectionString = new ConfigurationBuilder()
+        .AddJsonFile("appsettings.json")
+        .AddEnvironmentVariables()
+        .Build()
+        .GetConnectionString("Default")!;
+
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
-        var configuration = new ConfigurationBuilder()
-            .AddJsonFile("appsettings.json")
-            .AddEnvironmentVariables()
-            .Build();
-
-        optionsBuilder.UseNpgsql(configuration.GetConnectionString("Default"));
+        optionsBuilder.UseNpgsql(ConnectionString);
     }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
