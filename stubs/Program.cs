@@ -24,7 +24,7 @@ var app = builder.Build();
 var tokens = new JsonWebTokenHandler();
 var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(config["JWT:Key"]!));
 
-string Issue(long id, string name, IEnumerable<string> roles) => tokens.CreateToken(new SecurityTokenDescriptor
+string Issue(int id, string name, IEnumerable<string> roles) => tokens.CreateToken(new SecurityTokenDescriptor
 {
     Issuer = config["JWT:Issuer"],
     Audience = config["JWT:Audience"],
@@ -50,7 +50,7 @@ async Task<Account?> Read(string? token)
 Task<Account?> Caller(HttpRequest request) => Read(request.Headers.Authorization.ToString().Replace("Bearer ", ""));
 
 // Account service.
-app.MapGet("/Token", (long id, string name, string roles) => Issue(id, name, roles.Split(',', StringSplitOptions.TrimEntries)));
+app.MapGet("/Token", (int id, string name, string roles) => Issue(id, name, roles.Split(',', StringSplitOptions.TrimEntries)));
 app.MapPost("/Validate", async (ValidateRequest request) =>
 {
     var account = await Read(request.AccessToken);
@@ -58,7 +58,7 @@ app.MapPost("/Validate", async (ValidateRequest request) =>
     var isValid = account != null && (wanted.Length == 0 || wanted.Intersect(account.Roles).Any());
     return new { isValid, userId = account?.Id, roles = account?.Roles };
 });
-app.MapMethods("/Me", ["POST"], async (HttpRequest request) => await Caller(request) is { } account ? Results.Json(account) : Results.Unauthorized());
+app.MapPost("/Me", async (HttpRequest request) => await Caller(request) is { } account ? Results.Json(account) : Results.Unauthorized());
 app.MapGet("/api/Accounts/Me", async (HttpRequest request) => await Caller(request) is { } account ? Results.Json(account) : Results.Unauthorized());
 
 // Payment service: ids go on from the clock, so they stay new when the stand-in restarts.
