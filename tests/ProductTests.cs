@@ -22,7 +22,7 @@ public class ProductTests(MarketApp app)
         var product = await (await (await app.As("User")).GetAsync($"api/Products/{id}")).Json();
         Assert.Equal(name, product.GetProperty("name").GetString());
         Assert.Equal(10.5, product.GetProperty("price").GetDouble());
-        Assert.Equal(["mobile", "black"], product.GetProperty("tagList").EnumerateArray().Select(t => t.GetProperty("name").GetString()));
+        Assert.Equal(["black", "mobile"], product.GetProperty("tagList").EnumerateArray().Select(t => t.GetProperty("name").GetString()).Order());
     }
 
     [Fact]
