@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using Mivivia.Market.Purchase.Services;
+using Mivivia.Market.Purchase.Services.DTO;
 
 namespace Mivivia.Market.Tests;
 
@@ -26,6 +28,11 @@ public class PurchaseTests(MarketApp app)
 
         Assert.Equal(7, await Stock(seller, productId));
         Assert.Equal("Created", await user.GetStringAsync($"api/Purchase/{purchaseId}"));
+
+        // Another service answers in ASP.NET's usual camelCase, as the catalogue itself does.
+        var product = await new ExternalClientService().SendRequestAsync<ProductDetailedInfoResponse>(
+            seller.DefaultRequestHeaders.Authorization!.Parameter!, $"{seller.BaseAddress}api/Products/{productId}", HttpMethod.Get);
+        Assert.Equal(7, product.Amount);
     }
 
     [Fact]

@@ -14,17 +14,21 @@ public partial class PaymentConsumer(
     IOptions<ExternalServiceBaseUrlConfig> baseUrlConfig) : IConsumer<Domain.PaymentMessage>
 {
     /// <summary>
-    /// Completes or cancels the order that matches the payment id; other status strings are
-    /// ignored.
+    /// Completes or cancels the order that matches the payment id; other status strings, and
+    /// payment ids that match no order, are ignored.
     /// </summary>
     public async Task Consume(ConsumeContext<Domain.PaymentMessage> context)
     {
         if (context.Message.Status == "Completed")
         {
-            // If no order has this payment id, the next line throws.
             var purchaseEntity = await dataContext.Purchases.
                                    Where(p => p.PaymentId == context.Message.PaymentId)
                                   .FirstOrDefaultAsync();
+
+            if (purchaseEntity == null)
+            {
+                return;
+            }
 
             purchaseEntity.Status = PurchseStatus.Completed;
 
@@ -35,6 +39,11 @@ public partial class PaymentConsumer(
             var purchseEntity = await dataContext.Purchases
                 .Where(p => p.PaymentId == context.Message.PaymentId)
                 .FirstOrDefaultAsync();
+
+            if (purchseEntity == null)
+            {
+                return;
+            }
 
             // Stock is returned to the catalogue before the status changes; a failure here leaves
             // the order as it was.

@@ -9,7 +9,7 @@ public class DataContextInitializer
     /// </summary>
     public async Task InitializeAsync()
     {
-        var context = new DataContext();
+        using var context = new DataContext();
 
         await context.Database.MigrateAsync();
     }

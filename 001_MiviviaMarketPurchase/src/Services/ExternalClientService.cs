@@ -52,9 +52,9 @@ public class ExternalClientService
 
             var contentString = await serviceResponse.Content.ReadAsStringAsync();
 
-            // Deserialization is case-sensitive by default, so response property names must match
-            // the target type's casing.
-            var contentObject = JsonSerializer.Deserialize<TResponse>(contentString);
+            // Property names match in any casing, so camelCase and PascalCase replies both bind.
+            var contentObject = JsonSerializer.Deserialize<TResponse>(contentString,
+                new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
             return contentObject!;
         }

@@ -177,6 +177,7 @@ public partial class PurchaseService(
         // Orders with no payment report PaymentId 0.
         var purchases = context.Purchases
             .Where(p => p.UserId == accountMeInfo.Id)
+            .OrderBy(p => p.Id)
             .Select(p => new PurchaseHistoryInfoDTO()
             {
                 Id = p.Id,

@@ -166,7 +166,7 @@ public class ProductService : IProductService
         }
 
         // Excluding this product's ID lets an unchanged name pass the uniqueness check.
-        var productExists = _context.Products.Any(p => p.Id != id && p.Name == request.Name && p.UserId == meInfo.Id && p.IsDeleted == false);
+        var productExists = _context.Products.Any(p => p.Id != id && p.Name == request.Name && p.UserId == product.UserId && p.IsDeleted == false);
         if (productExists)
         {
             throw new ApiException("Товар с таким названием уже существует.");
@@ -229,11 +229,11 @@ public class ProductService : IProductService
         if (filter.Tags != null && filter.Tags.Count > 0)
         {
             // Keeps products that carry every requested tag. Filter [a, b] keeps a product tagged
-            // [a, b, c] (2 matches equal 2) and drops one tagged [a] only (1 match).
+            // [a, b, c] (2 distinct matches equal 2) and drops one tagged [a] only (1 match).
             IQueryable<long> ablailableproduct = availableProduct.Join(_context.Tags.Where(t => filter.Tags.Contains(t.Name)),
                                                                        p => p.Id, t => t.ProductId, (p, t) => new {p, t})
-                                                                .GroupBy(h => h.p.Id, h => new { ProductId = h.p.Id, TagId = h.t.Id })
-                                                                .Where(g => g.Count() == filter.Tags.Count)
+                                                                .GroupBy(h => h.p.Id, h => h.t.Name)
+                                                                .Where(g => g.Distinct().Count() == filter.Tags.Distinct().Count())
                                                                 .Select(g => g.Key);
             // The ID subquery stays an IQueryable, so the whole filter runs as one SQL statement.
             availableProduct = availableProduct.Where(p => ablailableproduct.Contains(p.Id));  
