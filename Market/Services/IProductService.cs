@@ -31,7 +31,7 @@ namespace Mivivia.Market.Market.Services
         /// </summary>
         /// <param name="id">Идентификатор продукта</param>
         /// <param name="request">Объект запроса на обновление</param>
-        Task UpdateProductAsync(long id, ProductUpdateRequest request, string acessToken);
+        Task UpdateProductAsync(long id, ProductUpdateRequest request, string accessToken);
 
 
         /// <summary>

@@ -230,13 +230,13 @@ public class ProductService : IProductService
         {
             // Keeps products that carry every requested tag. Filter [a, b] keeps a product tagged
             // [a, b, c] (2 distinct matches equal 2) and drops one tagged [a] only (1 match).
-            IQueryable<long> ablailableproduct = availableProduct.Join(_context.Tags.Where(t => filter.Tags.Contains(t.Name)),
-                                                                       p => p.Id, t => t.ProductId, (p, t) => new {p, t})
-                                                                .GroupBy(h => h.p.Id, h => h.t.Name)
-                                                                .Where(g => g.Distinct().Count() == filter.Tags.Distinct().Count())
-                                                                .Select(g => g.Key);
+            IQueryable<long> availableProductIds = availableProduct.Join(_context.Tags.Where(t => filter.Tags.Contains(t.Name)),
+                                                                         p => p.Id, t => t.ProductId, (p, t) => new {p, t})
+                                                                  .GroupBy(h => h.p.Id, h => h.t.Name)
+                                                                  .Where(g => g.Distinct().Count() == filter.Tags.Distinct().Count())
+                                                                  .Select(g => g.Key);
             // The ID subquery stays an IQueryable, so the whole filter runs as one SQL statement.
-            availableProduct = availableProduct.Where(p => ablailableproduct.Contains(p.Id));  
+            availableProduct = availableProduct.Where(p => availableProductIds.Contains(p.Id));  
         }
 
         return await availableProduct.Select(p => new ProductInformationDTO

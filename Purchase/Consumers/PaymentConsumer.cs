@@ -36,11 +36,11 @@ public partial class PaymentConsumer(
         }
         else if (context.Message.Status == "Canceled")
         {
-            var purchseEntity = await dataContext.Purchases
+            var purchaseEntity = await dataContext.Purchases
                 .Where(p => p.PaymentId == context.Message.PaymentId)
                 .FirstOrDefaultAsync();
 
-            if (purchseEntity == null)
+            if (purchaseEntity == null)
             {
                 return;
             }
@@ -52,11 +52,11 @@ public partial class PaymentConsumer(
                 HttpMethod.Post,
                 new
                 {
-                    ProductId = purchseEntity.ProductId,
-                    Amount = purchseEntity.Amount
+                    ProductId = purchaseEntity.ProductId,
+                    Amount = purchaseEntity.Amount
                 });
 
-            purchseEntity.Status = PurchseStatus.Cancelled;
+            purchaseEntity.Status = PurchseStatus.Cancelled;
 
             await dataContext.SaveChangesAsync();
         }
