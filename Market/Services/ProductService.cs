@@ -218,7 +218,7 @@ public class ProductService : IProductService
 
     public async Task<List<ProductInformationDTO>> GetAllProductsAsync(ProductListFilterDTO filter)
     {
-        IQueryable<Product> availableProduct = _context.Products.Where(p => p.IsDeleted == false).AsQueryable();
+        IQueryable<Product> availableProduct = _context.Products.Where(p => p.IsDeleted == false);
         if (string.IsNullOrEmpty(filter.Name) == false)
         {
             // Both sides are lowered, so the substring match ignores case. For example, "PHO"

@@ -20,7 +20,7 @@ public class GlobalExceptionFilter : IExceptionFilter
                 error = apiException.Message
             })
             {
-                StatusCode = (int)apiException.StatusCode
+                StatusCode = apiException.StatusCode
             };
 
             context.ExceptionHandled = true;
@@ -33,7 +33,7 @@ public class GlobalExceptionFilter : IExceptionFilter
                 error = "Внутренняя ошибка сервера."
             })
             {
-                StatusCode = 500
+                StatusCode = StatusCodes.Status500InternalServerError
             };
         }
     }
